@@ -11,6 +11,7 @@ using Microsoft.Data.Sqlite;
 
 namespace KNmRpconServer
 {
+	// Mono solo manda al cliente el mensaje de una FaultException con IncludeExceptionDetailInFaults
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
 	public class Servidor : IKNmRpconWCF
 	{
@@ -70,11 +71,6 @@ namespace KNmRpconServer
 		{
 			return Encoding.UTF8.GetString((byte[])paquete).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		}
-
-		static FaultException Falla(SqliteException ex)
-		{
-			return new FaultException(ex.Message);
-		}
 		#endregion
 
 		#region Midas
@@ -128,7 +124,7 @@ namespace KNmRpconServer
 		public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
 		{
 			try { Filas(CommandText); }
-			catch (SqliteException ex) { throw Falla(ex); }
+			catch (SqliteException ex) { throw new FaultException(ex.Message); }
 		}
 		#endregion
 
@@ -202,13 +198,10 @@ namespace KNmRpconServer
 		public int EjecutarPNmDiasTrabajados(object[] pDataIn, out object[] pDataOut, out string pStError)
 		{
 			Sesion();
-			int dias = (int)((DateTime)pDataIn[1] - (DateTime)pDataIn[0]).TotalDays + 1;
-			pDataOut = null;
+			int dias = (int)(((DateTime)pDataIn[1]).Date - ((DateTime)pDataIn[0]).Date).TotalDays + 1;
+			pDataOut = dias < 1 ? null : new object[] { dias };
 			pStError = dias < 1 ? "La fecha hasta es anterior a la fecha desde" : "";
-			if (dias < 1)
-				return 1;
-			pDataOut = new object[] { dias };
-			return 0;
+			return dias < 1 ? 1 : 0;
 		}
 	}
 }
