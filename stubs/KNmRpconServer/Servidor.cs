@@ -46,8 +46,8 @@ namespace KNmRpconServer
 				throw new FaultException("Sesión no iniciada");
 		}
 
-		// Ejecuta sql y devuelve cada fila con sus campos unidos por tabuladores
-		List<string> Filas(string sql, int maximo = -1)
+		// Ejecuta sql con los valores @p0, @p1… y devuelve cada fila con sus campos unidos por tabuladores
+		List<string> Filas(string sql, int maximo = -1, params string[] valores)
 		{
 			Sesion();
 			var filas = new List<string>();
@@ -55,6 +55,8 @@ namespace KNmRpconServer
 			{
 				var cmd = g_bd.CreateCommand();
 				cmd.CommandText = sql;
+				for (int i = 0; i < valores.Length; i++)
+					cmd.Parameters.AddWithValue("@p" + i, valores[i]);
 				using (var lector = cmd.ExecuteReader())
 					while ((maximo < 0 || filas.Count < maximo) && lector.Read())
 						filas.Add(string.Join("\t", Enumerable.Range(0, lector.FieldCount).Select(i => Convert.ToString(lector.GetValue(i)))));
@@ -79,16 +81,11 @@ namespace KNmRpconServer
 			Sesion();
 			ErrorCount = 0;
 			foreach (string fila in Filas(Delta))
-				lock (g_bd)
-				{
-					var cmd = g_bd.CreateCommand();
-					var campos = fila.Split('\t');
-					cmd.CommandText = "insert into " + ProviderName + " values (" + string.Join(", ", campos.Select((c, i) => "@p" + i)) + ")";
-					for (int i = 0; i < campos.Length; i++)
-						cmd.Parameters.AddWithValue("@p" + i, campos[i]);
-					try { cmd.ExecuteNonQuery(); }
-					catch (SqliteException) { ErrorCount++; }
-				}
+			{
+				var campos = fila.Split('\t');
+				try { Filas("insert into " + ProviderName + " values (" + string.Join(", ", campos.Select((c, i) => "@p" + i)) + ")", -1, campos); }
+				catch (SqliteException) { ErrorCount++; }
+			}
 			return null;
 		}
 
