@@ -1,5 +1,4 @@
 using System;
-using System.Resources;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 
@@ -31,11 +30,9 @@ namespace KNmRpconBD
 		#region Midas.IAppServer Members
 		public object AS_ApplyUpdates(String ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
-			object ValueResult;
 			try
 			{
-				ValueResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return ValueResult == null ? DBNull.Value : ValueResult;
+				return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
 			catch (FaultException Ex)
 			{
@@ -44,14 +41,12 @@ namespace KNmRpconBD
 			catch (CommunicationException)
 			{
                 InicializaServer();
-                ValueResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ValueResult == null ? DBNull.Value : ValueResult;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
             catch (TimeoutException)
             {
                 InicializaServer();
-                ValueResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ValueResult == null ? DBNull.Value : ValueResult;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (Exception ex)
 			{
@@ -66,7 +61,7 @@ namespace KNmRpconBD
 			if (Params is DBNull)
 				Params = "";
             object[] arrParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 arrParams = (object[])Params;
             else
             {
@@ -256,9 +251,8 @@ namespace KNmRpconBD
 			try
 			{
                 g_data_in = p_data_in;
-                object[] data_in = (object[])p_data_in;
                 object[] data_out;
-				int valor_result = com.ProgramLogin(data_in, out data_out, out p_txtError);
+				int valor_result = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return valor_result;
 			}
@@ -373,8 +367,7 @@ namespace KNmRpconBD
 			try
 			{
                 object[] data_out;
-                object[] arrPrograma = (object[])pArrPrograma;
-				com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out data_out);
+				com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out data_out);
                 pDataOUT = data_out;
 			}
 			catch (FaultException Ex)
@@ -399,9 +392,7 @@ namespace KNmRpconBD
         {
 			try
 			{
-                object[] datain = (object[])pDataIN;
-				int res = com.GenerarRMT(datain);
-                return res;
+				return com.GenerarRMT((object[])pDataIN);
 			}
 			catch (FaultException Ex)
 			{
@@ -425,8 +416,7 @@ namespace KNmRpconBD
 		{
 			try
 			{
-                object[] datain = (object[])pDataIN;
-                com.AsignaEmpresa(datain);
+                com.AsignaEmpresa((object[])pDataIN);
 			}
 			catch (FaultException Ex)
 			{
@@ -448,12 +438,10 @@ namespace KNmRpconBD
 
 		public int EjecutarSQL(object pDataIN , out object pDataOUT, out string pStError)
         {
-			object[] dataIn;
 			object[] dataOut;
 			int eValorResult;
             try { 
-                dataIn = (object[])pDataIN;
-				eValorResult = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+				eValorResult = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
 				pDataOUT = dataOut;
 				return eValorResult;
 			}
@@ -464,16 +452,14 @@ namespace KNmRpconBD
 			catch (CommunicationException)
 			{
 				InicializaServer();
-                dataIn = (object[])pDataIN;
-                eValorResult = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                eValorResult = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return eValorResult;
             }
 			catch (TimeoutException)
 			{
 				InicializaServer();
-                dataIn = (object[])pDataIN;
-                eValorResult = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                eValorResult = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return eValorResult;
 			}
@@ -485,13 +471,11 @@ namespace KNmRpconBD
 
 		public int EjecutarPNmDiasTrabajados(object pDataIn, out object pDataOut, out string pStError)
         {
-            object[] datain;
             object[] dataout;
             int eValorResult;
 			try
 			{
-                datain = (object[])pDataIn;
-				eValorResult = com.EjecutarPNmDiasTrabajados(datain, out dataout, out pStError);
+				eValorResult = com.EjecutarPNmDiasTrabajados((object[])pDataIn, out dataout, out pStError);
                 pDataOut = dataout;
                 return eValorResult;
 			}
