@@ -12,7 +12,7 @@ namespace KNmRpconBD
 	public class KNmRpcon : IKNmRpcon, Midas.IAppServer, IDisposable
 	{
 		KNmRpconBD.ServiceReference.IKNmRpconWCF com;
-		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         object g_data_in;
         object g_data_out;
         string g_Txterror;
@@ -125,7 +125,7 @@ namespace KNmRpconBD
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + Message);
+				throw new COMException(Ex.GetType().FullName + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -150,7 +150,7 @@ namespace KNmRpconBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -174,7 +174,7 @@ namespace KNmRpconBD
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + Message);
+				throw new COMException(Ex.GetType().FullName + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -199,7 +199,7 @@ namespace KNmRpconBD
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + Message);
+				throw new COMException(Ex.GetType().FullName + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -224,7 +224,7 @@ namespace KNmRpconBD
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + Message);
+				throw new COMException(Ex.GetType().FullName + MensajeInactividad);
 			}
             catch (Exception ex)
             {
@@ -302,11 +302,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + Message);
+				throw new COMException(Ex.GetType().FullName + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + Message);
+				throw new COMException(Ex.GetType().FullName + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -326,11 +326,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -350,11 +350,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -376,11 +376,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -400,11 +400,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -424,11 +424,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
@@ -485,11 +485,11 @@ namespace KNmRpconBD
 			}
 			catch (CommunicationException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
 			catch (TimeoutException Ex)
 			{
-				throw new COMException(Ex.GetType().FullName + "  " + Message);
+				throw new COMException(Ex.GetType().FullName + "  " + MensajeInactividad);
 			}
             catch (Exception ex)
 			{
